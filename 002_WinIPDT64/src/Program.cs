@@ -23,7 +23,6 @@ namespace Win_IPDT64{
             proc.StartInfo.Arguments = "";
             proc.StartInfo.UseShellExecute = false;
             proc.StartInfo.CreateNoWindow = true;
-            proc.Start();
             int NumCPU1, NumCPU2, multiplefactor, Num_runs, x;
             int NumCPU1_old = 0;
             int NumCPU2_new, q;
@@ -43,6 +42,7 @@ namespace Win_IPDT64{
             // wait below cannot pick up a core count left from an earlier run.
             foreach (string f in fileNames)
                 File.Delete(f);
+            proc.Start();
 
                    
             // This blocks with no timeout until the helper writes cpuCount.txt.
@@ -199,7 +199,7 @@ namespace Win_IPDT64{
                 // Any exception not caught inside the run loop lands here and shows the form
                 // instead of logging.
                 Form1 NewForm = new Form1();
-                NewForm.Show();
+                NewForm.ShowDialog();
              }
 
             
