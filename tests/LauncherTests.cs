@@ -35,15 +35,15 @@ public class LauncherTests
         Assert.Equal(0, launcher.ExitCode);
     }
 
-    // The processes of that name still running, once the ended ones are gone (within five
-    // seconds); each is ended.
-    static Process[] Running(string name, int expected)
+    // The IPDT64 workers still running, once the ended ones are gone (within five seconds); each
+    // is ended.
+    static Process[] WorkersLeft(int expected)
     {
-        Process[] running = Process.GetProcessesByName(name);
+        Process[] running = Process.GetProcessesByName("IPDT64");
         for (int i = 0; i < 50 && running.Length > expected; i++)
         {
             Thread.Sleep(100);
-            running = Process.GetProcessesByName(name);
+            running = Process.GetProcessesByName("IPDT64");
         }
         foreach (Process process in running)
             process.Kill();
@@ -59,7 +59,7 @@ public class LauncherTests
         Assert.Equal("2", File.ReadAllText(Path.Combine(dir, "TrackCPU.txt")).Trim());
         Assert.Contains("IPDT_CheckForUpdate.exe", File.ReadAllText(Path.Combine(dir, "WIN_IPDT_ERROR.txt")));
         // The workers of passes 1 and 2 were ended; the summary pass's is left.
-        Assert.Single(Running("IPDT64", 1));
+        Assert.Single(WorkersLeft(1));
     }
 
     [Fact]
@@ -68,7 +68,7 @@ public class LauncherTests
         string dir = Copy();
         Exits(Launch(dir, "1"));
         Assert.Equal(new[] { "1" }, File.ReadAllLines(Path.Combine(dir, "JavaLog.txt")));
-        Assert.Empty(Running("IPDT64", 0));
+        Assert.Empty(WorkersLeft(0));
     }
 
     [Fact]
