@@ -7,14 +7,18 @@ using Xunit;
 
 // Runs the launcher as its user does, "mono Win_IPDT64.exe", in a copy of the output folder with its
 // stand-ins, two runs detected. The update checker is left out: started, it would stay open on its form.
-public class LauncherTests
+public class LauncherTests : IDisposable
 {
     static readonly string Out = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "out");
+    string dir;
+
+    // The test's copy is removed after it; its bundled IPDT64.exe alone is some 10 MB.
+    public void Dispose() => Directory.Delete(dir, true);
 
     // A copy of the output folder, less the update checker and the file named.
-    static string Copy(string without = "")
+    string Copy(string without = "")
     {
-        string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
+        dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
         foreach (string file in Directory.GetFiles(Out))
             if (!new[] { "IPDT_CheckForUpdate.exe", without }.Contains(Path.GetFileName(file)))
                 File.Copy(file, Path.Combine(dir, Path.GetFileName(file)));
