@@ -107,9 +107,10 @@ namespace ReadURLtxt
                 // 2 Version of IPDT is out of date.
                 // 3 Version of IPDT up to date.
 
-                if(GlobalVars.IPDT_LocalVersion == GlobalVars.IPDT_WebVersion)
+                if(GlobalVars.IPDT_LocalVersion.ToUpper().Replace(" ", string.Empty) == GlobalVars.IPDT_WebVersion)
                 {
-                    // Exact string match only; "2.1" and "2.10" count as different versions.
+                    // The local version is uppercased and stripped as the web one was; otherwise an
+                    // exact match, so "2.1" and "2.10" count as different versions.
                     Application.Run(new Form3());
                 }
                 else

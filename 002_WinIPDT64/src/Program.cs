@@ -159,8 +159,9 @@ namespace Win_IPDT64{
                             {
                                 proc4.Kill();
                             }
-                            
+                            proc4.Dispose();
                         }
+                        proc2.Dispose();
                         // This moves the core window up by one group for the next pass.
                         NumCPU1_old = NumCPU1_old + multiplefactor;
                         NumCPU2_new = NumCPU2_new + multiplefactor;
