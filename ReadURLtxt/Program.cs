@@ -92,10 +92,10 @@ namespace ReadURLtxt
                         line = line.ToUpper().Replace(" ", string.Empty);
                         // A line "VERSION" with no colon gives a one-element array, so index 1
                         // throws and lands in the catch.
-                        string[] globalsArray = line.Split(':');
-                        if (globalsArray[0] == "VERSION")
+                        string[] lineParts = line.Split(':');
+                        if (lineParts[0] == "VERSION")
                         {
-                            GlobalVars.IPDT_WebVersion = globalsArray[1];
+                            GlobalVars.IPDT_WebVersion = lineParts[1];
                             break;
                         }
                     }                 

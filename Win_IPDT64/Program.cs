@@ -35,7 +35,7 @@ namespace Win_IPDT64{
             string track = path + "/TrackCPU.txt";
             string error_msg = path + "/WIN_IPDT_ERROR.txt";
             
-            string Stop_pelet = path + "/StopOnFail.txt";
+            string Stop_file = path + "/StopOnFail.txt";
             // Incase the previous files are avaible, delete it first
             string[] fileNames = Directory.GetFiles(path, "*.txt");
             // This clears every .txt file in the folder, including any old cpuCount.txt, so the
@@ -127,7 +127,7 @@ namespace Win_IPDT64{
                         }
                         
             //If the first run fails, abort mission.
-            if (File.Exists(Stop_pelet))
+            if (File.Exists(Stop_file))
             {
                 Environment.Exit(0);
             }
