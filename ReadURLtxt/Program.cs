@@ -28,8 +28,7 @@ namespace ReadURLtxt
             GlobalVars.IPDT_LocalVersion = ""; 
             GlobalVars.AutoUpdate = "";
             GlobalVars.UpdatePath = "";
-            string s = Directory.GetCurrentDirectory();//Looks at the current working directory
-            string gui_config_path = s + "\\ipdt_gui_config.xml";// Adds on the String to easily call the xml gui as the variable gui_config.
+            string gui_config_path = Directory.GetCurrentDirectory() + "\\ipdt_gui_config.xml";// Looks at the current working directory and adds on the file name, to easily call the xml gui as the variable gui_config_path.
 
             // A missing or malformed config file throws here, outside the try, so startup fails
             // before any form opens.
